@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using GarnonixMiqnaf_DataAccess.ErrorLogging;
-using GarnonixMiqnaf_Models.Common;
-using GarnonixMiqnaf_Models.DTOs;
-using GarnonixMiqnaf_Services.Interfaces;
+using DorveLia_DataAccess.ErrorLogging;
+using DorveLia_Models.Common;
+using DorveLia_Models.DTOs;
+using DorveLia_Services.Interfaces;
 using VelvoRix.Filters;
 
 namespace VelvoRix.Controllers

@@ -1,0 +1,7 @@
+namespace DorveLia_DataAccess.ErrorLogging
+{
+    public interface IErrorLogger
+    {
+        Task LogErrorAsync(Exception ex, string methodName, string? requestPath = null, Guid? userId = null);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorveLia_Services.Interfaces
+{
+    public interface ISmsService
+    {
+        Task SendSmsAsync(string mobileNumber, string message);
+    }
+}

@@ -83,7 +83,6 @@ namespace DorveLia_Services
             var status = Field("order_status");
             transaction.CcAvenueTrackingId = Field("tracking_id");
             transaction.PaymentStatus = status;
-            transaction.UpdatedAt = DateTime.UtcNow;
             var orders = await GetOrdersAsync(transaction);
             var orderNumbers = string.Join(",", orders.Select(o => o.OrderNumber));
             var success = status == "Success";
@@ -167,7 +166,6 @@ namespace DorveLia_Services
             {
                 var paid = status is "Successful" or "Shipped";
                 transaction.PaymentStatus = paid ? "Success" : status is "Initiated" or "Awaited" ? "Pending" : status;
-                transaction.UpdatedAt = DateTime.UtcNow;
                 if (paid)
                 {
                     MarkPaid(await GetOrdersAsync(transaction));

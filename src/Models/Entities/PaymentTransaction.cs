@@ -15,6 +15,5 @@ namespace DorveLia_Models.Entities
         /// <summary>Comma-separated ids of the orders this payment settles.</summary>
         public string OrderIds { get; set; } = string.Empty;
         public DateTime CreatedAt { get; set; }
-        public DateTime? UpdatedAt { get; set; }
     }
 }

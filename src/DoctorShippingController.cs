@@ -42,11 +42,16 @@ namespace VelvoRix.Controllers
         [HttpGet("addresses/{userId}")]
         [ProducesResponseType(typeof(ApiResponse<List<ShippingAddressDto>>), 200)]
         [ProducesResponseType(typeof(ApiResponse<object>), 401)]
+        [ProducesResponseType(typeof(ApiResponse<object>), 403)]
         [ProducesResponseType(typeof(ApiResponse<object>), 500)]
         public async Task<ActionResult<ApiResponse<List<ShippingAddressDto>>>> GetDoctorShippingAddresses([FromRoute] Guid userId)
         {
             try
             {
+                if (GetCurrentDoctorId() != userId)
+                {
+                    return StatusCode(403, ApiResponse<List<ShippingAddressDto>>.ErrorResponse("Access denied", new List<string> { "Doctors can only see their own shipping addresses" }));
+                }
                 var (success, message, result) = await _profileService.GetShippingAddressesAsync(userId);
                 if (!success)
                 {
@@ -68,11 +73,16 @@ namespace VelvoRix.Controllers
         [ProducesResponseType(typeof(ApiResponse<ShippingAddressDto>), 200)]
         [ProducesResponseType(typeof(ApiResponse<ShippingAddressDto>), 400)]
         [ProducesResponseType(typeof(ApiResponse<ShippingAddressDto>), 401)]
+        [ProducesResponseType(typeof(ApiResponse<ShippingAddressDto>), 403)]
         [ProducesResponseType(typeof(ApiResponse<ShippingAddressDto>), 500)]
         public async Task<ActionResult<ApiResponse<ShippingAddressDto>>> AddDoctorShippingAddress([FromRoute] Guid userId, [FromBody] AddShippingAddressDto dto)
         {
             try
             {
+                if (GetCurrentDoctorId() != userId)
+                {
+                    return StatusCode(403, ApiResponse<ShippingAddressDto>.ErrorResponse("Access denied", new List<string> { "Doctors can only change their own shipping addresses" }));
+                }
                 if (!ModelState.IsValid)
                 {
                     var errors = ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage).ToList();
@@ -99,11 +109,16 @@ namespace VelvoRix.Controllers
         [ProducesResponseType(typeof(ApiResponse<object>), 200)]
         [ProducesResponseType(typeof(ApiResponse<object>), 400)]
         [ProducesResponseType(typeof(ApiResponse<object>), 401)]
+        [ProducesResponseType(typeof(ApiResponse<object>), 403)]
         [ProducesResponseType(typeof(ApiResponse<object>), 500)]
         public async Task<ActionResult<ApiResponse<object>>> UpdateDoctorShippingAddress([FromRoute] Guid userId, [FromBody] UpdateShippingAddressDto dto)
         {
             try
             {
+                if (GetCurrentDoctorId() != userId)
+                {
+                    return StatusCode(403, ApiResponse<object>.ErrorResponse("Access denied", new List<string> { "Doctors can only change their own shipping addresses" }));
+                }
                 if (!ModelState.IsValid)
                 {
                     var errors = ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage).ToList();
@@ -124,7 +139,7 @@ namespace VelvoRix.Controllers
         }
 
         /// <summary>
-        /// Deletes a shipping address by addressId.
+        /// Deletes one of the signed-in doctor's shipping addresses by addressId.
         /// </summary>
         [HttpGet("addresses/delete/{addressId}")]
         [ProducesResponseType(typeof(ApiResponse<object>), 200)]
@@ -135,7 +150,7 @@ namespace VelvoRix.Controllers
         {
             try
             {
-                var (success, message) = await _profileService.DeleteShippingAddressAsync(addressId);
+                var (success, message) = await _profileService.DeleteShippingAddressAsync(GetCurrentDoctorId(), addressId);
                 if (!success)
                 {
                     return BadRequest(ApiResponse<object>.ErrorResponse(message));

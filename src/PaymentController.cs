@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Claims;
 using DorveLia_Services.Interfaces;
 using DorveLia_DataAccess.ErrorLogging;
 
@@ -31,11 +32,16 @@ namespace VelvoRix.Controllers
         }
 
         [HttpGet("initiate/{userId}")]
-        [AllowAnonymous]
+        [Microsoft.AspNetCore.Authorization.Authorize]
         public async Task<IActionResult> InitiatePayment(Guid userId)
         {
             try
             {
+                if (!Guid.TryParse(User.FindFirstValue(ClaimTypes.NameIdentifier), out var callerId) || callerId != userId)
+                {
+                    return StatusCode(403, new { success = false, message = "Customers can only pay their own orders." });
+                }
+
                 var totalPending = await _context.Orders
                     .Where(o => o.UserId == userId && !o.IsDeleted && o.PaymentStatus == "Pending" && o.ApprovalStatus == "Approved")
                     .SumAsync(o => o.PendingAmount);
@@ -166,7 +172,7 @@ namespace VelvoRix.Controllers
         }
 
         [HttpPost("generate-checksum")]
-        [AllowAnonymous]
+        [Microsoft.AspNetCore.Authorization.Authorize]
         public async Task<IActionResult> GenerateChecksum([FromBody] ChecksumRequest request)
         {
             try
@@ -202,7 +208,7 @@ namespace VelvoRix.Controllers
                         amount = request.Amount,
                         checksum = checksum,
                         redirectUrl = new { 
-                            action = checksum,
+                            action = _configuration["CcAvenueSettings:PaymentUrl"],
                             accessCode = _configuration["CcAvenueSettings:AccessCode"]
                         }
                     }

@@ -51,9 +51,9 @@ namespace DorveLia_Services
             return (true, "Shipping address updated successfully");
         }
 
-        public async Task<(bool Success, string Message)> DeleteShippingAddressAsync(Guid addressId)
+        public async Task<(bool Success, string Message)> DeleteShippingAddressAsync(Guid? userId, Guid addressId)
         {
-            var address = await _context.ShippingAddresses.FindAsync(addressId);
+            var address = await _context.ShippingAddresses.FirstOrDefaultAsync(a => a.AddressId == addressId && a.UserId == userId);
             if (address == null)
             {
                 return (false, "Shipping address not found");

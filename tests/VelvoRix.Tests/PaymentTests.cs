@@ -24,7 +24,7 @@ public class PaymentTests(AppFixture app)
     {
         var (first, second) = (NewOrder(100), NewOrder(50.5m));
         await app.AddAsync(new User { UserId = _customer, FullName = "Dr. Pay", MobileNumber = NewMobile() }, first, second, NewOrder(999, approval: "Pending"));
-        var answer = await Json(await app.Client().GetAsync($"/api/Payment/initiate/{_customer}"));
+        var answer = await Json(await app.Client("Doctor", _customer).GetAsync($"/api/Payment/initiate/{_customer}"));
         return (answer.GetProperty("orderId").GetString()!, first, second);
     }
 
@@ -32,13 +32,16 @@ public class PaymentTests(AppFixture app)
         await app.Client().PostAsync(route, new FormUrlEncodedContent(new Dictionary<string, string> { ["encResp"] = CcAvenueCrypto.Encrypt(plain, WorkingKey) }));
 
     [Fact]
-    public async Task Initiate_EncryptsTheApprovedPendingTotal_NothingToPayRefused()
+    public async Task Initiate_EncryptsTheApprovedPendingTotal_NothingToPayRefused_OnlyTheCustomerHimself()
     {
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.Client().GetAsync($"/api/Payment/initiate/{Guid.NewGuid()}")).StatusCode);
+        var nobody = Guid.NewGuid();
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.Client("Doctor", nobody).GetAsync($"/api/Payment/initiate/{nobody}")).StatusCode);
 
         var (first, second) = (NewOrder(100), NewOrder(50.5m));
         await app.AddAsync(first, second, NewOrder(999, approval: "Pending"));
-        var answer = await Json(await app.Client().GetAsync($"/api/Payment/initiate/{_customer}"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.Client().GetAsync($"/api/Payment/initiate/{_customer}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.Client("Doctor").GetAsync($"/api/Payment/initiate/{_customer}")).StatusCode);
+        var answer = await Json(await app.Client("Doctor", _customer).GetAsync($"/api/Payment/initiate/{_customer}"));
         var request = CcAvenueCrypto.Decrypt(answer.GetProperty("form").GetProperty("encRequest").GetString()!, WorkingKey);
         Assert.Contains($"order_id={answer.GetProperty("orderId").GetString()}&amount=150.50&currency=INR", request);
         var transaction = await app.QueryAsync(db => db.PaymentTransactions.SingleAsync(t => t.UserId == _customer));
@@ -93,15 +96,18 @@ public class PaymentTests(AppFixture app)
     }
 
     [Fact]
-    public async Task GenerateChecksum_EncryptsTheParameters_NeedsOrderAndAmount()
+    public async Task GenerateChecksum_EncryptsTheParametersForTheGatewayForm_NeedsTokenOrderAndAmount()
     {
-        var answer = await Json(await app.Client().PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "ORD-7", amount = 250.5m, billingName = "Dr. Pay" }));
-        var plain = CcAvenueCrypto.Decrypt(answer.GetProperty("data").GetProperty("checksum").GetString()!, WorkingKey);
+        var client = app.Client("Doctor", _customer);
+        var data = (await Json(await client.PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "ORD-7", amount = 250.5m, billingName = "Dr. Pay" }))).GetProperty("data");
+        var plain = CcAvenueCrypto.Decrypt(data.GetProperty("checksum").GetString()!, WorkingKey);
         Assert.Contains("order_id=ORD-7&amount=250.50", plain);
         Assert.Contains("billing_name=Dr. Pay", plain);
+        Assert.Equal("http://127.0.0.1:5090/transaction/transaction.do?command=initiateTransaction", data.GetProperty("redirectUrl").GetProperty("action").GetString());
 
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.Client().PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "", amount = 5 })).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.Client().PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "ORD-7", amount = 0 })).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.Client().PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "ORD-7", amount = 5 })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "", amount = 5 })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/Payment/generate-checksum", new { orderId = "ORD-7", amount = 0 })).StatusCode);
     }
 
     [Fact]

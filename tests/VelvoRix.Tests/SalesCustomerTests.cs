@@ -74,10 +74,10 @@ public class SalesCustomerTests(AppFixture app)
     }
 
     [Fact]
-    public async Task ShippingAddresses_AddListUpdateDelete()
+    public async Task ShippingAddresses_AddListUpdateDelete_OnlyTheDoctorsOwn()
     {
-        var client = app.Client("Doctor");
-        var doctor = await NewCustomerAsync(client);
+        var doctor = await NewCustomerAsync(SalesExecutive);
+        var client = app.Client("Doctor", doctor);
         var route = $"/api/doctor-shipping/addresses/{doctor}";
         var first = (await Json(await client.PostAsJsonAsync(route, new { street = "12 MG Road", city = "Pune", state = "Maharashtra", pincode = "411001" }))).GetProperty("data").GetProperty("addressId").GetGuid();
         await client.PostAsJsonAsync(route, new { street = "5 FC Road", city = "Pune", state = "Maharashtra", pincode = "411004" });
@@ -90,6 +90,12 @@ public class SalesCustomerTests(AppFixture app)
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"/api/doctor-shipping/addresses/delete/{Guid.NewGuid()}")).StatusCode);
         var streets = (await Json(await client.GetAsync(route))).GetProperty("data").EnumerateArray().Select(a => a.GetProperty("street").GetString()).ToList();
         Assert.Equal(new[] { "14 MG Road", "5 FC Road" }, streets);
+
+        var other = app.Client("Doctor");
+        Assert.Equal(HttpStatusCode.Forbidden, (await other.GetAsync(route)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await other.PostAsJsonAsync(route, new { street = "1 Camp", city = "Pune", state = "Maharashtra", pincode = "411001" })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await other.PostAsJsonAsync($"/api/doctor-shipping/addresses/update/{doctor}", moved)).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await other.GetAsync($"/api/doctor-shipping/addresses/delete/{first}")).StatusCode);
 
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/doctor-shipping/addresses/delete/{first}")).StatusCode);
         Assert.Single((await Json(await client.GetAsync(route))).GetProperty("data").EnumerateArray());

@@ -7,6 +7,6 @@ namespace DorveLia_Services.Interfaces
         Task<(bool Success, string Message, List<ShippingAddressDto>? Data)> GetShippingAddressesAsync(Guid userId);
         Task<(bool Success, string Message, ShippingAddressDto? Data)> AddShippingAddressAsync(Guid userId, AddShippingAddressDto dto);
         Task<(bool Success, string Message)> UpdateShippingAddressAsync(Guid userId, UpdateShippingAddressDto dto);
-        Task<(bool Success, string Message)> DeleteShippingAddressAsync(Guid addressId);
+        Task<(bool Success, string Message)> DeleteShippingAddressAsync(Guid? userId, Guid addressId);
     }
 }

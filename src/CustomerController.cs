@@ -754,7 +754,7 @@ namespace VelvoRix.Controllers
                 var divCodeAlt = user.DivisionCode ?? "";
                 var sapCode = user.SapCode ?? "";
 
-                csvContent.AppendLine($"{id}|{EscapeRefField(name)}|{EscapeRefField(city)}|{pincode}|{EscapeRefField(district)}|{state}|{stateCode}|{sapCode}|{registrationNumber}|{phone}|{supplyingPlant}|{mobileNo}|{email}|{createdAt}|{updatedAt}|{divisionCode}|{doctorEmail}|{customerType}|{EscapeRefField(companyName)}|{cinNumber}|{EscapeRefField(shippingStreet)}|{EscapeRefField(shippingCity)}|{shippingState}|{shippingStateCode}|{shippingPincode}|{drugLicenseNumber}|{gstNumber}|{panNumber}|{aadhaarNumber}|{hospitalRegNumber}|{hasScheme}|{licenseDate}|{EscapeRefField(assocDoctor)}|{customerCode}|{empCode}|{divCodeAlt}");
+                csvContent.AppendLine($"{id}|{EscapeCsvField(name)}|{EscapeCsvField(city)}|{pincode}|{EscapeCsvField(district)}|{state}|{stateCode}|{sapCode}|{registrationNumber}|{phone}|{supplyingPlant}|{mobileNo}|{email}|{createdAt}|{updatedAt}|{divisionCode}|{doctorEmail}|{customerType}|{EscapeCsvField(companyName)}|{cinNumber}|{EscapeCsvField(shippingStreet)}|{EscapeCsvField(shippingCity)}|{shippingState}|{shippingStateCode}|{shippingPincode}|{drugLicenseNumber}|{gstNumber}|{panNumber}|{aadhaarNumber}|{hospitalRegNumber}|{hasScheme}|{licenseDate}|{EscapeCsvField(assocDoctor)}|{customerCode}|{empCode}|{divCodeAlt}");
 
                 var bytes = System.Text.Encoding.UTF8.GetBytes(csvContent.ToString());
                 var filename = "Customer_" + id + ".csv";
@@ -772,7 +772,7 @@ namespace VelvoRix.Controllers
             }
         }
 
-        private string EscapeRefField(string? field)
+        private string EscapeCsvField(string? field)
         {
             if (string.IsNullOrEmpty(field)) return "";
             return field.Replace("|", "-").Replace("\n", " ").Replace("\r", "").Trim();
